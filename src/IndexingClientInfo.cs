@@ -109,9 +109,9 @@ namespace Telerik.Search.Data {
 
 		public void DeleteObject()
 		{
-			// Reading Settings here loads the children. With an empty dictionary nothing is
-			// deleted.
-			if (Settings.Count > 0) {
+			// Reading Count through SettingsImpl refreshes the stored children; the cached
+			// Settings dictionary may not hold them all.
+			if (SettingsImpl.Count > 0) {
 				Transaction tr = ((IOdbClass)this).CurrentTransaction;
 				// Create static collection
 				List<ClientSetting> colSettings = new List<ClientSetting>( SettingsImpl_static );

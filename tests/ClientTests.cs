@@ -90,7 +90,7 @@ namespace Telerik.Search.Data.Tests
         public void DeletingAClientDeletesItsSettings()
         {
             IServiceClientInfo byObject = Add("Pages", "depth", "2"), byId = Add("Docs", "depth", "2");
-            provider.DeleteClient(provider.GetClient(byObject.ID));
+            provider.DeleteClient(byObject);
             provider.DeleteClient(byId.ID);
 
             Assert.Null(provider.GetClient(byObject.ID));

@@ -58,8 +58,9 @@ namespace Nolics.ORMapper.Base
         {
             if (key.Equals(this.key))
                 return;
-            this.key = key;
-            value = key.Provider == null ? null
+            // A key with no provider yet (the owner not created) loads nothing and is not kept.
+            this.key = key.Provider == null ? null : key;
+            value = this.key == null ? null
                 : (T)Sql.Load(typeof(T), key.Provider, owner.Cache, TableMap.Of(typeof(T)).Keys, key.Keys()).FirstOrDefault();
         }
 

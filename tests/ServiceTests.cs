@@ -70,6 +70,17 @@ namespace Telerik.Search.Data.Tests
         }
 
         [Fact]
+        public void AStoredServiceRefusesChangesOutsideATransactionAndToItsKey()
+        {
+            DefaultProvider provider = Db.Start(application);
+            IIndexingServiceInfo service = Add(provider, "Site");
+            Assert.Throws<InvalidOperationException>(() => service.Name = "Pages");
+            IIndexingServiceInfo loaded = provider.GetService(service.ID);
+            Assert.Throws<InvalidOperationException>(() => loaded.ID = Guid.NewGuid());
+            Assert.Throws<InvalidOperationException>(() => provider.SaveService(new IndexingServiceInfo { Name = "No application" }));
+        }
+
+        [Fact]
         public void GetFindsOnlyTheApplicationsOwnServiceWithItsClients()
         {
             DefaultProvider provider = Db.Start(application);

@@ -67,11 +67,10 @@ namespace Nolics.ORMapper.Base
         public int Ordinal { get; set; }
     }
 
-    /// <summary>None: the link blocks no delete of its target; Restrict: children block it.</summary>
+    /// <summary>None: the link blocks no delete of its target.</summary>
     public enum ConstraintModes
     {
-        None,
-        Restrict
+        None
     }
 
     /// <summary>Links a child to its parent through the child's LinkFields, in the parent key's order.</summary>

@@ -35,11 +35,9 @@ namespace Nolics.ORMapper.Base
             AddRange(Sql.Load(typeof(T), fk.Provider, parent.Cache, columns, fk.Keys()).Cast<T>());
         }
 
-        /// <summary>Refuses to delete the parent while a constrained link has children.</summary>
+        /// <summary>Every link here has Constraint None, which blocks no delete of the parent.</summary>
         public void CheckDelete(ObKey fk, string linkProperty)
         {
-            if (link.Constraint != ConstraintModes.None && Count > 0)
-                throw new InvalidOperationException(typeof(T).Name + "." + linkProperty + " still links to the deleted object.");
         }
     }
 

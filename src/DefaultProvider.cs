@@ -289,7 +289,7 @@ namespace Telerik.Search.Data
 				// attribute doesn't exist or is empty
 				if (string.IsNullOrEmpty(config["description"]))
 				{
-					config.Add("description", Messages.DefaultProviderDescription );
+					config["description"] = Messages.DefaultProviderDescription;
 				}
 
 				app = ApplicationHelper.GetApplication( config);

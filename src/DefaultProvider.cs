@@ -81,12 +81,12 @@ namespace Telerik.Search.Data
 		/// The new service is registered for insert but not committed; it is persisted only when
 		/// SaveService commits its transaction.
 		/// </summary>
-		public override IIndexingServiceInfo CreateService( string name, string searchPathern)
+		public override IIndexingServiceInfo CreateService( string name, string searchPattern)
 		{
 			IndexingServiceInfo info = new IndexingServiceInfo();
 			info.Application = app;
 			info.Name = name;
-			info.SearchPattern = searchPathern;
+			info.SearchPattern = searchPattern;
 			
 			Transaction tr = new Transaction();
 			tr.Create(info, odbProvider);

@@ -14,7 +14,7 @@ namespace Telerik.Framework.Search
         public abstract void SetVariable(string name, string value, bool global);
         public abstract string GetVariable(string name);
         public abstract string GetVariable(string name, bool global);
-        public abstract IIndexingServiceInfo CreateService(string name, string searchPathern);
+        public abstract IIndexingServiceInfo CreateService(string name, string searchPattern);
         public abstract void SaveService(IIndexingServiceInfo service);
         public abstract void DeleteService(IIndexingServiceInfo service);
         public abstract void DeleteService(Guid id);

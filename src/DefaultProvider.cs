@@ -37,18 +37,18 @@ namespace Telerik.Search.Data
 		{
 			Transaction tr = new Transaction();
 			
-			Variable m = new Variable();
+			Variable variable = new Variable();
 			// Variables are keyed by application and name. Global variables use the fixed
 			// application "_", so they are shared by every application using this database.
-			m.Application = global? "_" : app;
-			m.Name = name;
+			variable.Application = global? "_" : app;
+			variable.Name = name;
 			// Loads the existing row for this key. If none is found, the new object is registered
 			// for insert; otherwise the loaded one joins the transaction, so the value is updated
 			// in place rather than duplicated.
-			Variable loaded = (Variable) m.LoadByPrimaryKey(odbProvider, ObDataCache.Current);
+			Variable loaded = (Variable) variable.LoadByPrimaryKey(odbProvider, ObDataCache.Current);
 			if (loaded == null)
 			{
-				loaded = m;
+				loaded = variable;
 				tr.Create(loaded, odbProvider);
 			}
 			else
@@ -67,12 +67,12 @@ namespace Telerik.Search.Data
 
 		public override string GetVariable(string name, bool global)
 		{
-			Variable m = new Variable();
-			m.Application = global? "_" : app;
-			m.Name = name;
-			m = (Variable)m.LoadByPrimaryKey(odbProvider, ObDataCache.Current);
-			if (m != null)
-				return m.Value;
+			Variable variable = new Variable();
+			variable.Application = global? "_" : app;
+			variable.Name = name;
+			variable = (Variable)variable.LoadByPrimaryKey(odbProvider, ObDataCache.Current);
+			if (variable != null)
+				return variable.Value;
 			// A missing variable is returned as an empty string, never null.
 			return string.Empty;
 		}
@@ -294,20 +294,19 @@ namespace Telerik.Search.Data
 
 				app = ApplicationHelper.GetApplication( config);
 
-				Assembly executingAssembly = Assembly.GetExecutingAssembly();
-
-				DataConnection.Initialize(false, executingAssembly);
-				odbProvider	= NolicsHelper.SetConnection( config["connectionStringName"], name);
 				Assembly assembly = Assembly.GetExecutingAssembly();
+
+				DataConnection.Initialize(false, assembly);
+				odbProvider	= NolicsHelper.SetConnection( config["connectionStringName"], name);
 				bool doUpgrade = false;
 
 				try
 				{
-					string tmp = GetVariable( "SchemaVersion", true);
+					string schemaVersion = GetVariable( "SchemaVersion", true);
 					// The stored schema version is compared with the Build part of this assembly's
 					// version. A missing, non-numeric or different value, or any failure reading
 					// it (for example before the table exists), triggers an upgrade.
-					if ( string.IsNullOrEmpty(tmp) || (int.Parse(tmp) != assembly.GetName().Version.Build) )
+					if ( string.IsNullOrEmpty(schemaVersion) || (int.Parse(schemaVersion) != assembly.GetName().Version.Build) )
 						doUpgrade = true;
 				}
 				catch

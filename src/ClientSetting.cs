@@ -243,7 +243,7 @@ namespace Telerik.Search.Data
             _fld__Key = (string)serInfo.GetValue("KeyField", false);
             _org__Key = (string)serInfo.GetValue("KeyField", true);
             _fld__Value = (string)serInfo.GetValue("ValueField", false);
-            _org__Value = (string)serInfo.GetValue("ValueField", true);;
+            _org__Value = (string)serInfo.GetValue("ValueField", true);
 			// Both link fields were just replaced, so any previously resolved Parent is discarded.
 			_fld__Parent.Unresolve();
 		}

@@ -327,11 +327,11 @@ namespace Telerik.Search.Data
         protected virtual void nn_SaveDSData(OdbSerializationSave serInfo)
         {
             // Both the current and the original value of each column are handed to the serializer.
-            serInfo.SetValue("Application", (IOdbView)this, _fld__Application, _org__Application, typeof(string));
-            serInfo.SetValue("ServiceID", (IOdbView)this, GuidValueAttribute.ValueToDS(_fld__ServiceID), GuidValueAttribute.ValueToDS(_org__ServiceID), typeof(Guid));
-            serInfo.SetValue("Name", (IOdbView)this, _fld__Name, _org__Name, typeof(string));
-            serInfo.SetValue("Description", (IOdbView)this, _fld__Description, _org__Description, typeof(string));
-            serInfo.SetValue("SearchPattern", (IOdbView)this, _fld__SearchPattern, _org__SearchPattern, typeof(string));
+            serInfo.SetValue("Application", this, _fld__Application, _org__Application, typeof(string));
+            serInfo.SetValue("ServiceID", this, GuidValueAttribute.ValueToDS(_fld__ServiceID), GuidValueAttribute.ValueToDS(_org__ServiceID), typeof(Guid));
+            serInfo.SetValue("Name", this, _fld__Name, _org__Name, typeof(string));
+            serInfo.SetValue("Description", this, _fld__Description, _org__Description, typeof(string));
+            serInfo.SetValue("SearchPattern", this, _fld__SearchPattern, _org__SearchPattern, typeof(string));
         }
 
         public virtual void Create(Transaction tran, OdbDataProvider provider, ObDataCache cache)

@@ -184,7 +184,7 @@ namespace Telerik.Search.Data
             _fld__Name = (string)serInfo.GetValue("Name", false);
             _org__Name = (string)serInfo.GetValue("Name", true);
             _fld__Value = (string)serInfo.GetValue("Value", false);
-            _org__Value = (string)serInfo.GetValue("Value", true);;
+            _org__Value = (string)serInfo.GetValue("Value", true);
 		}
 		void IOdbView.LoadedDSData(Nolics.ORMapper.Base.GroupLoader loader)
 		{
